@@ -394,9 +394,9 @@ namespace Norsavo.RapidSitemaps
 		{
 			if (dlgFolder.ShowDialog() == DialogResult.OK)
 			{
-				// The trailing backslash makes the folder text a full prefix of every file path,
+				// The trailing separator makes the folder text a full prefix of every file path,
 				// so the replace in the scan leaves a relative path with no leading separator.
-				txtLocalFolder.Text = dlgFolder.SelectedPath + (dlgFolder.SelectedPath.EndsWith("\\") ? "" : "\\");
+				txtLocalFolder.Text = dlgFolder.SelectedPath + (dlgFolder.SelectedPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? "" : Path.DirectorySeparatorChar.ToString());
 				btnImport.Enabled = Directory.Exists(txtLocalFolder.Text);
 			}
 		}

@@ -73,11 +73,11 @@ namespace Norsavo.RapidSitemaps
 
 			if (MainForm.GoogleBaseFolder != null)
 			{
-				dlgSave.InitialDirectory = GoogleBaseFolder;
+				dlgSave.InitialDirectory = MainForm.GoogleBaseFolder;
 			}
 			else if (MainForm.YahooBaseFolder != null)
 			{
-				dlgSave.InitialDirectory = YahooBaseFolder;
+				dlgSave.InitialDirectory = MainForm.YahooBaseFolder;
 			}
 
 			c_googlefiles = new ArrayList();
