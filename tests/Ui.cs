@@ -27,6 +27,7 @@ namespace Norsavo.RapidSitemaps.Tests
 		static System.Windows.Forms.Timer c_timer;
 		static string c_failure;
 		static int c_idleticks;
+		static ArrayList c_busy = new ArrayList();
 
 		public static void Run(Action test)
 		{
@@ -105,23 +106,31 @@ namespace Norsavo.RapidSitemaps.Tests
 					Delegate answer = (Delegate)((object[])c_answers[0])[1];
 					c_answers.RemoveAt(0);
 					c_idleticks = 0;
-					try
+					// Posted, not run in the tick, so that the timer ticks again in the modal
+					// loops that the answer opens.
+					Form target = form;
+					form.BeginInvoke(new MethodInvoker(delegate
 					{
-						answer.DynamicInvoke(form);
-					}
-					catch (Exception ex)
-					{
-						c_failure = c_failure ?? (ex.InnerException ?? ex).ToString();
-						c_answers.Clear();
-						form.DialogResult = DialogResult.Cancel;
-					}
+						c_busy.Add(target);
+						try
+						{
+							answer.DynamicInvoke(target);
+						}
+						catch (Exception ex)
+						{
+							c_failure = c_failure ?? (ex.InnerException ?? ex).ToString();
+							c_answers.Clear();
+							target.DialogResult = DialogResult.Cancel;
+						}
+						c_busy.Remove(target);
+					}));
 					return;
 				}
 			}
 			// A modal dialog that no answer takes is closed after about 20 seconds.
 			foreach (Form form in Forms())
 			{
-				if (form.Visible && form.Modal && ++c_idleticks > 400)
+				if (form.Visible && form.Modal && !c_busy.Contains(form) && ++c_idleticks > 400)
 				{
 					c_failure = c_failure ?? "unexpected dialog: " + form.GetType().Name + " " + Message(form);
 					c_idleticks = 0;

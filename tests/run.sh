@@ -2,7 +2,7 @@
 # Builds everything, then runs the tests under Mono in Xvfb with a registry of their own.
 # Prints the runner's summary and ends with the line "N passed, N failed".
 cd "$(dirname "$0")/.." || exit 1
-dotnet build RapidSitemaps.slnx -nologo -v quiet || exit 1
+dotnet build RapidSitemaps.slnx -nologo -v quiet -clp:ErrorsOnly || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all HOME="$(mktemp -d)"
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -noappdomain "$@" | tee "$HOME/output.txt"

@@ -522,15 +522,15 @@ namespace Norsavo.RapidSitemaps
 				GZipInputStream gzstream = new GZipInputStream(stream);
 				XmlTextReader reader = new XmlTextReader(gzstream);
 				XmlValidatingReader valreader = new XmlValidatingReader(reader);
-				// Without a resolver, the reader does not fetch external DTDs or entities named by
-				// the document.
-				valreader.XmlResolver = null;
+				// A resolver that holds only the well-known DTDs fetches no external DTD or entity
+				// named by the document; a null one would leave the added schema unused.
+				valreader.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver();
 				return valreader;
 			}
 
 			XmlTextReader txtreader = new XmlTextReader(stream);
 			XmlValidatingReader txtvalreader = new XmlValidatingReader(txtreader);
-			txtvalreader.XmlResolver = null;
+			txtvalreader.XmlResolver = new System.Xml.Resolvers.XmlPreloadedResolver();
 			return txtvalreader;
 		}
 
@@ -835,7 +835,7 @@ namespace Norsavo.RapidSitemaps
 			{
 				//create temporary uri to store url & base uri merge
 				MapFile map = (MapFile)c_mapfiles[0];
-				string baseuri = map.Url.Substring(0, map.Url.IndexOf(map.Uri.Host) + map.Uri.Host.Length);
+				string baseuri = map.Url.Substring(0, map.Url.IndexOf(map.Uri.Authority) + map.Uri.Authority.Length);
 				string path = map.Uri.PathAndQuery;
 
 				//loop through all the urls and create a list of common sub-directories
