@@ -540,7 +540,7 @@ namespace Norsavo.RapidSitemaps
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Options";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.Options_Closing);
+			this.VisibleChanged += new System.EventHandler(this.Options_VisibleChanged);
 			this.grpGeneral.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.nudVirtualFolders)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.nudRememberSites)).EndInit();
@@ -617,12 +617,12 @@ namespace Norsavo.RapidSitemaps
 		}
 
 		/// <summary>
-		/// However the dialog closes, it shows the kept values when opened again, so what Cancel
-		/// leaves behind is dropped.
+		/// The dialog opens on the kept values, so what Cancel left behind is dropped.
 		/// </summary>
-		private void Options_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void Options_VisibleChanged(object sender, System.EventArgs e)
 		{
-			ShowSettings();
+			if (Visible)
+				ShowSettings();
 		}
 	}
 }
