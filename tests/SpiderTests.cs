@@ -60,39 +60,32 @@ namespace Norsavo.RapidSitemaps.Tests
 				web.Page("/", "<a href=\"keep.htm\">k</a><a href=\"skip.htm\">s</a>").Page("/keep.htm", "k").Page("/skip.htm", "s");
 				Ui.Run(delegate
 				{
-					try
+					MainForm first = Ui.Main(null);
+					Ui.On<Filters>(delegate(Filters dialog)
 					{
-						MainForm first = Ui.Main(null);
-						Ui.On<Filters>(delegate(Filters dialog)
-						{
-							TextBox filter = Ui.Get<TextBox>(dialog, "txtFilter");
-							filter.Text = "([";
-							Ui.Get<Button>(dialog, "btnAdd").PerformClick();
-							filter.Text = "SKIP";
-							Ui.Get<Button>(dialog, "btnAdd").PerformClick();
-							Ui.OnFile(rsf);
-							Ui.Click(dialog, "btnSave_Click");
-							Ui.Get<Button>(dialog, "btnCancel").PerformClick();
-						});
-						Ui.OnMessage("not a valid regular expression", DialogResult.OK);
-						Ui.Click(first, "mnuFileFilters_Click");
-						Assert.Equal(new string[] { "SKIP" }, File.ReadAllLines(rsf));
-						Assert.True(MainForm.Filters.ApplyFilters(web.Root + "skip.htm"));
+						TextBox filter = Ui.Get<TextBox>(dialog, "txtFilter");
+						filter.Text = "([";
+						Ui.Get<Button>(dialog, "btnAdd").PerformClick();
+						filter.Text = "SKIP";
+						Ui.Get<Button>(dialog, "btnAdd").PerformClick();
+						Ui.OnFile(rsf);
+						Ui.Click(dialog, "btnSave_Click");
+						Ui.Get<Button>(dialog, "btnCancel").PerformClick();
+					});
+					Ui.OnMessage("not a valid regular expression", DialogResult.OK);
+					Ui.Click(first, "mnuFileFilters_Click");
+					Assert.Equal(new string[] { "SKIP" }, File.ReadAllLines(rsf));
+					Assert.True(MainForm.Filters.ApplyFilters(web.Root + "skip.htm"));
 
-						MainForm main = Ui.Main(rsf);
-						Ui.NewSite(main, web.Root);
-						SpiderSite(main);
-						Assert.NotNull(MainForm.MapFiles[web.Root + "keep.htm"]);
-						Assert.Null(MainForm.MapFiles[web.Root + "skip.htm"]);
+					MainForm main = Ui.Main(rsf);
+					Ui.NewSite(main, web.Root);
+					SpiderSite(main);
+					Assert.NotNull(MainForm.MapFiles[web.Root + "keep.htm"]);
+					Assert.Null(MainForm.MapFiles[web.Root + "skip.htm"]);
 
-						ImportFiles(main, folder);
-						Assert.NotNull(MainForm.MapFiles[web.Root + "keep.htm"]);
-						Assert.Null(MainForm.MapFiles[web.Root + "skip.htm"]);
-					}
-					finally
-					{
-						Ui.Set(MainForm.Filters, "c_filters", new ArrayList());
-					}
+					ImportFiles(main, folder);
+					Assert.NotNull(MainForm.MapFiles[web.Root + "keep.htm"]);
+					Assert.Null(MainForm.MapFiles[web.Root + "skip.htm"]);
 				});
 			}
 		}

@@ -54,6 +54,8 @@ namespace Norsavo.RapidSitemaps.Tests
 				{
 					error = e is TargetInvocationException ? e.InnerException : e;
 				}
+				// The filters are the program's own static state: each test starts with none.
+				Set(MainForm.Filters, "c_filters", new ArrayList());
 				foreach (Form form in Forms())
 				{
 					if (form is MainForm)
