@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -108,7 +107,7 @@ namespace Norsavo.RapidSitemaps.Tests
 			Ui.Run(delegate
 			{
 				MainForm main = Ui.Main(null);
-				ImportSitemapDialog dialog = Open(main, path, true);
+				Open(main, path, true);
 
 				Assert.Equal("http://www.big.example/dir/", MainForm.BaseSite);
 				Assert.Equal(601, MainForm.MapFiles.CountAll);
