@@ -140,6 +140,13 @@ namespace Norsavo.RapidSitemaps.Tests
 				Assert.Equal("New%20Folder", ((MapFileCollection)added.Tag).DisplayName);
 				Ui.Call(main, "trvFolders_AfterLabelEdit", tree, new NodeLabelEditEventArgs(added, "My Docs"));
 				Assert.Equal("My Docs", added.Text);
+				tree.SelectedNode = added;
+				Ui.Click(main, "mnuManageAddFile_Click");
+				Assert.NotNull(MainForm.MapFiles[site + "docs/My%20Docs/New_File.htm"]);
+				tree.SelectedNode = docs;
+				Ui.Click(main, "mnuManageAddFolder_Click");
+				Ui.Click(main, "mnuManageAddFile_Click");
+				Assert.NotNull(MainForm.MapFiles[site + "docs/New%20Folder/New_File.htm"]);
 
 				Ui.Call(main, "trvFolders_AfterLabelEdit", tree, new NodeLabelEditEventArgs(docs, "papers"));
 				Assert.Null(MainForm.MapFiles[site + "docs/a.htm"]);
@@ -185,6 +192,14 @@ namespace Norsavo.RapidSitemaps.Tests
 				Ui.Click(main, "mnuFilesPaste_Click");
 				Assert.Equal(0.2f, MainForm.MapFiles[site + "b.htm"].Priority);
 				Assert.Equal(ChangeFrequency.monthly, MainForm.MapFiles[site + "b.htm"].ChangeFrequency);
+				string shown = null;
+				Ui.On<MapFileDetailsDialog>(delegate(MapFileDetailsDialog dialog)
+				{
+					shown = Ui.Get<Label>(dialog, "lblPriority").Text;
+					dialog.Close();
+				});
+				Ui.Click(main, "mnuManageEditFile_Click");
+				Assert.Equal("0.2", shown);
 
 				Ui.OnMessage("delete the selected files", DialogResult.OK);
 				Ui.Click(main, "mnuManageDeleteFile_Click");

@@ -78,12 +78,14 @@ namespace Norsavo.RapidSitemaps.Tests
 					Assert.Equal(2, root.Folders.Count);
 					Assert.Equal("_vf_aaa - ddd", ((MapFileCollection)root.Folders[0]).DisplayName);
 					Assert.Equal("_vf_eee - ggg", ((MapFileCollection)root.Folders[1]).DisplayName);
+					root.Add(new MapFile(Root + "zz.htm"));
+					Assert.Equal("_vf_zz - zz", ((MapFileCollection)root.Folders[2]).DisplayName);
 
 					Ui.Set(MainForm.Options, "c_virtualfoldercount", 10);
 					root.ResetVirtualFolders();
 					Assert.False(root.HasVirtualFolders);
 					Assert.Equal(0, root.Folders.Count);
-					Assert.Equal(7, root.Count);
+					Assert.Equal(8, root.Count);
 				}
 				finally
 				{

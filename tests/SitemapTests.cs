@@ -51,8 +51,9 @@ namespace Norsavo.RapidSitemaps.Tests
 		/// <summary>
 		/// File > Save through SaveSitemapDialog, declining the upload it offers.
 		/// </summary>
-		static void Save(MainForm main, string google, string yahoo, bool compress)
+		static string Save(MainForm main, string google, string yahoo, bool compress)
 		{
+			string added = null;
 			Ui.On<SaveSitemapDialog>(delegate(SaveSitemapDialog dialog)
 			{
 				Ui.Get<TextBox>(dialog, "txtGoogleFile").Text = google;
@@ -61,9 +62,11 @@ namespace Norsavo.RapidSitemaps.Tests
 				Ui.Get<CheckBox>(dialog, "chkCompressYahoo").Checked = false;
 				Ui.Get<CheckBox>(dialog, "chkSaveYahoo").Checked = true;
 				Ui.Get<Button>(dialog, "btnSave").PerformClick();
+				added = Ui.Get<Label>(dialog, "lblAdded").Text;
 			});
 			Ui.OnMessage("upload this sitemap", DialogResult.No);
 			Ui.Click(main, "mnuFileSave_Click");
+			return added;
 		}
 
 		static string Gunzip(string path)
@@ -91,7 +94,9 @@ namespace Norsavo.RapidSitemaps.Tests
 
 				Assert.Equal("http://www.new.example/shop", MainForm.BaseSite);
 				Assert.Equal("http://www.new.example/shop", Ui.Get<TreeView>(main, "trvFolders").Nodes[0].Text);
-				Assert.Equal("http://www.new.example/shop", MainForm.Options.Registry.GetRecent("RecentSites", 10)[0]);
+				// The recent list is ordered by the second each site was set, so an earlier test's
+				// site may share the first place.
+				Assert.Contains("http://www.new.example/shop", MainForm.Options.Registry.GetRecent("RecentSites", 10));
 			});
 		}
 
@@ -159,7 +164,7 @@ namespace Norsavo.RapidSitemaps.Tests
 					Open(main, Path.Combine(dir, "list.txt"), false);
 					Assert.Equal(421, MainForm.MapFiles.CountAll);
 
-					Save(main, Path.Combine(dir, "out", "sitemap.xml.gz"), Path.Combine(dir, "out", "urllist.txt"), true);
+					Assert.Equal("421", Save(main, Path.Combine(dir, "out", "sitemap.xml.gz"), Path.Combine(dir, "out", "urllist.txt"), true));
 					Assert.Equal("sitemap.xml.gz", MainForm.GoogleFile);
 					Assert.Equal(new string[] { "sitemap_1.xml.gz", "sitemap_2.xml.gz" }, MainForm.GoogleFiles);
 					string index = Gunzip(Path.Combine(dir, "out", "sitemap.xml.gz"));
@@ -168,10 +173,11 @@ namespace Norsavo.RapidSitemaps.Tests
 					Assert.Contains("<loc>" + site + "p000.htm?" + query + "</loc>", Gunzip(Path.Combine(dir, "out", "sitemap_1.xml.gz")));
 					Assert.Equal(421, File.ReadAllLines(Path.Combine(dir, "out", "urllist.txt")).Length);
 
-					// The next save dialog opens in the folder last saved to.
+					// The next save dialog opens in the folder last saved to, with Save enabled.
 					Ui.On<SaveSitemapDialog>(delegate(SaveSitemapDialog dialog)
 					{
 						Assert.Equal(Path.Combine(dir, "out"), Ui.Get<SaveFileDialog>(dialog, "dlgSave").InitialDirectory);
+						Assert.True(Ui.Get<Button>(dialog, "btnSave").Enabled);
 						dialog.Close();
 					});
 					Ui.Click(main, "mnuFileSave_Click");

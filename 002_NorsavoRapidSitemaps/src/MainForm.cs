@@ -1604,7 +1604,7 @@ namespace Norsavo.RapidSitemaps
 			TreeNode parent = c_lastclickednode;
 			MapFileCollection coll = (MapFileCollection)parent.Tag;
 			parent.Nodes.Add(tn);
-			MapFileCollection child = new MapFileCollection(coll.URL + "New%20Folder", "New%20Folder", coll);
+			MapFileCollection child = new MapFileCollection(coll.URL + "New%20Folder/", "New%20Folder", coll);
 			tn.Tag = child;
 			coll.Folders.Add(child);
 

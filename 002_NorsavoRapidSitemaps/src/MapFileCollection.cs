@@ -222,10 +222,9 @@ namespace Norsavo.RapidSitemaps
 						MapFile first = this[0];
 						MapFile last = this[Count - 1];
 
-						// The name is built from the first three characters of the first and last
-						// file names, so Substring(0, 3) needs names at least three characters
-						// long.
-						c_displayname = "_vf_" + System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath).Substring(0, 3) + " - " + System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath).Substring(0, 3);
+						// The name is built from up to three characters of the first and last
+						// file names; a shorter name is used whole.
+						c_displayname = "_vf_" + FirstChars(System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath)) + " - " + FirstChars(System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath));
 					}
 				}
 			}
@@ -258,7 +257,7 @@ namespace Norsavo.RapidSitemaps
 					MapFile first = this[0];
 					MapFile last = this[Count - 1];
 
-					c_displayname = "_vf_" + System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath).Substring(0, 3) + " - " + System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath).Substring(0, 3);
+					c_displayname = "_vf_" + FirstChars(System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath)) + " - " + FirstChars(System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath));
 				}
 			}
 			else if (c_hasvirtualfolders)
@@ -315,7 +314,7 @@ namespace Norsavo.RapidSitemaps
 					MapFile first = this[0];
 					MapFile last = this[Count - 1];
 
-					c_displayname = "_vf_" + System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath).Substring(0, 3) + " - " + System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath).Substring(0, 3);
+					c_displayname = "_vf_" + FirstChars(System.IO.Path.GetFileNameWithoutExtension(first.Uri.AbsolutePath)) + " - " + FirstChars(System.IO.Path.GetFileNameWithoutExtension(last.Uri.AbsolutePath));
 				}
 			}
 			else if (c_hasvirtualfolders)
@@ -571,8 +570,8 @@ namespace Norsavo.RapidSitemaps
 			string oldurl = c_url;
 
 			// A virtual folder keeps its parent's URL. A real folder's URL is the parent's URL
-			// plus the new name, with a trailing slash added if missing.
-			c_url = c_parent.URL + (c_isvirtualfolder ? "" : newname + (newname.EndsWith("/") || newname.EndsWith("\\") ? "" : "/"));
+			// plus the new name, each space written as %20, with a trailing slash added if missing.
+			c_url = c_parent.URL + (c_isvirtualfolder ? "" : newname.Replace(" ", "%20") + (newname.EndsWith("/") || newname.EndsWith("\\") ? "" : "/"));
 			c_displayname = newname.TrimEnd("\\/".ToCharArray());
 
 			foreach (MapFile mapfil in List)
@@ -597,6 +596,11 @@ namespace Norsavo.RapidSitemaps
 
 			// Objects of mixed or unknown types compare as equal.
 			return 0;
+		}
+
+		private static string FirstChars(string name)
+		{
+			return name.Substring(0, Math.Min(3, name.Length));
 		}
 
 		#endregion

@@ -52,6 +52,7 @@ namespace Norsavo.RapidSitemaps
 			// The track bar runs from 0 to 10, so 0.5 becomes 5 and 0.75 truncates to 7; a
 			// priority outside 0.0 to 1.0 throws.
 			tbPriority.Value = (int)(map.Priority*10);
+			tbPriority_Scroll(tbPriority, EventArgs.Empty);
 			// Any value not listed here selects "don't include".
 			if( map.ChangeFrequency == ChangeFrequency.always)
 				rdbAlways.Checked = true;

@@ -70,6 +70,7 @@ namespace Norsavo.RapidSitemaps
 			{
 				txtYahooFile.Text = MainForm.YahooBaseFolder + "\\" + MainForm.YahooFile;
 			}
+			CheckSaveStatus();
 
 			if (MainForm.GoogleBaseFolder != null)
 			{
@@ -573,7 +574,7 @@ namespace Norsavo.RapidSitemaps
 							yahoo.AddRange(utf8.GetBytes(UrlString));
 						}
 						prgProgress.PerformStep();
-						lblAdded.Text = i.ToString();
+						lblAdded.Text = (i + 1).ToString();
 						lblFilesAdded.Text = filecount.ToString();
 						// Pumps messages so the labels and progress bar repaint during the loop.
 						Application.DoEvents();
