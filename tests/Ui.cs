@@ -68,8 +68,7 @@ namespace Norsavo.RapidSitemaps.Tests
 				}
 				// Mono keeps the form that a dialog was shown over as its owner. A dialog finalized
 				// at exit, after the fonts, lets go of its owner and owned forms and lays them out,
-				// which crashes the runner: the program's two lasting dialogs let go of theirs here,
-				// and the others are finalized below, while the fonts last.
+				// which crashes the runner: the program's two lasting dialogs let go of theirs here.
 				foreach (Form lasting in new Form[] { MainForm.Options, MainForm.Filters })
 				{
 					lasting.Owner = null;
@@ -80,8 +79,6 @@ namespace Norsavo.RapidSitemaps.Tests
 			}));
 			c_signal.Set();
 			done.WaitOne();
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
 			if (error != null)
 				ExceptionDispatchInfo.Capture(error).Throw();
 			Assert.Null(c_failure);

@@ -88,8 +88,6 @@ namespace Norsavo.RapidSitemaps
 			c_images = c_registry.GetValue("ImageFiles", ".jpg,.jpeg,.gif,.png,.bmp,.tif,.tiff,.ico,");
 			c_audiovideo = c_registry.GetValue("AudioVideoFiles", ".mp3,.wav,.wma,.mid,.avi,.mpg,.mpeg,.mov,.wmv,.swf,");
 			c_compressed = c_registry.GetValue("CompressedFiles", ".zip,.gz,.tar,.tgz,.rar,.7z,");
-
-			ShowSettings();
 		}
 
 		#region Properties
