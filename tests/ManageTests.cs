@@ -182,6 +182,8 @@ namespace Norsavo.RapidSitemaps.Tests
 				Assert.NotNull(MainForm.MapFiles[site + "renamed.htm"]);
 
 				ListViewItem a = Select(main, site + "a.htm");
+				// Ctrl+V before anything is copied does nothing.
+				Assert.False((bool)Ui.Call(list.ContextMenu, "ProcessCmdKey", new Message(), Keys.Control | Keys.V));
 				Details("0.2", ChangeFrequency.monthly);
 				Ui.Click(main, "mnuManageEditFile_Click");
 				Assert.Equal(0.2f, MainForm.MapFiles[site + "a.htm"].Priority);

@@ -74,6 +74,12 @@ namespace Norsavo.RapidSitemaps.Tests
 					Assert.Equal("_vf_aaa - ccc", ((MapFileCollection)root.Folders[0]).DisplayName);
 					Assert.Equal("_vf_ggg - ggg", ((MapFileCollection)root.Folders[2]).DisplayName);
 
+					// The last address of a full virtual folder, added again, is merged where it is.
+					root.Add(new MapFile(Root + "ccc.htm", "", 0.5f, new DateTime(2006, 1, 1), ChangeFrequency.none));
+					root.Add(new MapFile(Root + "ccc.htm", "", 0.5f, new DateTime(2007, 1, 1), ChangeFrequency.none), false);
+					Assert.Equal(8, root.CountAll);
+					Assert.Equal(new DateTime(2006, 1, 1), root[Root + "ccc.htm"].LastUpdated);
+
 					root.Remove(Root + "bbb.htm");
 					Assert.Equal(2, root.Folders.Count);
 					Assert.Equal("_vf_aaa - ddd", ((MapFileCollection)root.Folders[0]).DisplayName);
@@ -99,31 +105,34 @@ namespace Norsavo.RapidSitemaps.Tests
 		{
 			Ui.Run(delegate
 			{
-				MapFileCollection root = Collection("a/x.htm", "a/b/y.htm");
+				MapFileCollection root = Collection("a/x.htm", "a/caf%C3%A9/y.htm");
 				MapFileCollection a = (MapFileCollection)root.Folders[0];
 				a.Rename("z");
 				Assert.Equal(Root + "z/", a.URL);
 				Assert.Equal(Root + "z/x.htm", root[Root + "z/x.htm"].Url);
-				Assert.Equal(Root + "z/b/", ((MapFileCollection)a.Folders[0]).URL);
-				Assert.NotNull(root[Root + "Z/B/Y.HTM"]);
+				// A subfolder keeps its encoded address and its name.
+				Assert.Equal(Root + "z/caf%C3%A9/", ((MapFileCollection)a.Folders[0]).URL);
+				Assert.Equal("caf\u00e9", ((MapFileCollection)a.Folders[0]).DisplayName);
+				Assert.NotNull(root[Root + "Z/CAF%C3%A9/Y.HTM"]);
 				Assert.Null(root[Root + "a/x.htm"]);
 			});
 		}
 
 		[Fact]
-		public void RobotsRulesApplyToOurAgentsWithTheShorterRuleFirst()
+		public void RobotsRulesApplyToOurAgentsWithTheMoreSpecificRuleFirst()
 		{
 			using (Web web = new Web())
 			{
 				web.Page("/robots.txt", "Disallow: /before/\n\nUser-agent: otherbot\nDisallow: /\n"
-					+ "User-agent: *\nDisallow: /private/ # keep out\nAllow: /private/open/\nAllow: /docs\nDisallow: /docs/old/\n"
+					+ "User-agent: *\nDisallow:\nDisallow: /private/ # keep out\nAllow: /private/open/\nAllow: /docs\nDisallow: /docs/old/\n"
 					+ "Disallow: /a.htm\nAllow: /a\nUser-agent: Googlebot-Image\nDisallow: /g/\n");
 				RobotTextFile robots = new RobotTextFile(web.Root);
 				Assert.True(robots.SpiderPath(web.Root + "before/x.htm"));
 				Assert.True(robots.SpiderPath(web.Root + "index.htm"));
-				Assert.False(robots.SpiderPath(web.Root + "private/open/x.htm"));
-				Assert.True(robots.SpiderPath(web.Root + "docs/old/x.htm"));
-				Assert.True(robots.SpiderPath(web.Root + "a.htm"));
+				Assert.False(robots.SpiderPath(web.Root + "private/x.htm"));
+				Assert.True(robots.SpiderPath(web.Root + "private/open/x.htm"));
+				Assert.False(robots.SpiderPath(web.Root + "docs/old/x.htm"));
+				Assert.False(robots.SpiderPath(web.Root + "a.htm"));
 				Assert.False(robots.SpiderPath(web.Root + "g/x.png"));
 				Assert.True(new RobotTextFile("http://127.0.0.1:" + Ui.FreePort() + "/").SpiderPath(web.Root + "private/x.htm"));
 			}

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -107,20 +109,91 @@ namespace Norsavo.RapidSitemaps.Tests
 			for (int i = 0; i < 600; i++)
 				xml.Append("<url><loc>http://www.big.example/dir/p" + i.ToString("D3") + ".htm</loc><lastmod>2006-01-02</lastmod><changefreq>weekly</changefreq><priority>0.8</priority></url>");
 			xml.Append("</urlset>");
-			string path = Path.Combine(Ui.TempDir(), "big.xml");
+			string dir = Ui.TempDir();
+			string path = Path.Combine(dir, "big.xml");
 			File.WriteAllText(path, xml.ToString());
 			Ui.Run(delegate
 			{
-				MainForm main = Ui.Main(null);
-				Open(main, path, true);
+				// A culture with a decimal comma reads and writes the priority all the same.
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				CultureInfo comma = (CultureInfo)culture.Clone();
+				comma.NumberFormat.NumberDecimalSeparator = ",";
+				comma.NumberFormat.NumberGroupSeparator = ".";
+				Thread.CurrentThread.CurrentCulture = comma;
+				try
+				{
+					MainForm main = Ui.Main(null);
+					Open(main, path, true);
 
-				Assert.Equal("http://www.big.example/dir/", MainForm.BaseSite);
-				Assert.Equal(601, MainForm.MapFiles.CountAll);
-				MapFile map = MainForm.MapFiles["http://www.big.example/dir/p599.htm"];
-				Assert.Equal(0.8f, map.Priority);
-				Assert.Equal(ChangeFrequency.weekly, map.ChangeFrequency);
-				Assert.Equal(new DateTime(2006, 1, 2), map.LastUpdated);
+					Assert.Equal("http://www.big.example/dir/", MainForm.BaseSite);
+					Assert.Equal(601, MainForm.MapFiles.CountAll);
+					MapFile map = MainForm.MapFiles["http://www.big.example/dir/p599.htm"];
+					Assert.Equal(0.8f, map.Priority);
+					Assert.Equal(ChangeFrequency.weekly, map.ChangeFrequency);
+					Assert.Equal(new DateTime(2006, 1, 2), map.LastUpdated);
+					Save(main, Path.Combine(dir, "sitemap.xml"), Path.Combine(dir, "urllist.txt"), false);
+					Assert.Contains("<priority>0.8</priority>", File.ReadAllText(Path.Combine(dir, "sitemap.xml")));
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+				}
 			});
+		}
+
+		/// <summary>
+		/// The base addresses offered are the folders that every entry shares, up to the first
+		/// difference and without a file name, and a second import replaces the first one's.
+		/// </summary>
+		[Fact]
+		public void TheBaseAddressesOfferedAreTheFoldersAllEntriesShare()
+		{
+			string dir = Ui.TempDir();
+			string two = Path.Combine(dir, "two.txt");
+			string one = Path.Combine(dir, "one.txt");
+			File.WriteAllText(two, "http://www.base.example/a/b/c/p.htm\r\nhttp://www.base.example/a/d/c/q.htm\r\n");
+			File.WriteAllText(one, "http://www.base.example/dir/page.htm\r\n");
+			Ui.Run(delegate
+			{
+				MainForm main = Ui.Main(null);
+				Ui.On<ImportSitemapDialog>(delegate(ImportSitemapDialog dialog)
+				{
+					Ui.Get<RadioButton>(dialog, "rdbText").Checked = true;
+					// Leaving the address box with its default text is no error.
+					Ui.Get<RadioButton>(dialog, "rdbUseUrl").PerformClick();
+					CancelEventArgs leaving = new CancelEventArgs();
+					Ui.Call(dialog, "lstUrl_Validating", Ui.Get<ComboBox>(dialog, "lstUrl"), leaving);
+					Assert.False(leaving.Cancel);
+					Ui.Get<RadioButton>(dialog, "rdbUseFile").PerformClick();
+
+					Ui.OnFile(two);
+					Ui.Click(dialog, "btnFolder_Click");
+					Ui.Get<Button>(dialog, "btnImport").PerformClick();
+					Assert.Equal(new string[] { "http://www.base.example/", "http://www.base.example/a/" }, Offered(dialog));
+					// A list read as XML fails, and OK waits for the next import.
+					Ui.Get<RadioButton>(dialog, "rdbXML").Checked = true;
+					Ui.Get<Button>(dialog, "btnImport").PerformClick();
+					Assert.False(Ui.Get<Button>(dialog, "btnOk").Enabled);
+					Ui.Get<RadioButton>(dialog, "rdbText").Checked = true;
+					Ui.OnFile(one);
+					Ui.Click(dialog, "btnFolder_Click");
+					Ui.Get<Button>(dialog, "btnImport").PerformClick();
+					Assert.Equal(new string[] { "http://www.base.example/", "http://www.base.example/dir/" }, Offered(dialog));
+					Ui.Get<Button>(dialog, "btnOk").PerformClick();
+				});
+				Ui.Click(main, "mnuFileOpen_Click");
+				Assert.Equal("http://www.base.example/dir/", MainForm.BaseSite);
+			});
+		}
+
+		static string[] Offered(ImportSitemapDialog dialog)
+		{
+			ArrayList offered = new ArrayList();
+			foreach (Control control in Ui.Get<Panel>(dialog, "pnlSiteUrls").Controls)
+				if (control is RadioButton)
+					offered.Add(control.Text);
+			offered.Sort();
+			return (string[])offered.ToArray(typeof(string));
 		}
 
 		[Fact]
@@ -164,7 +237,8 @@ namespace Norsavo.RapidSitemaps.Tests
 					Open(main, Path.Combine(dir, "list.txt"), false);
 					Assert.Equal(421, MainForm.MapFiles.CountAll);
 
-					Assert.Equal("421", Save(main, Path.Combine(dir, "out", "sitemap.xml.gz"), Path.Combine(dir, "out", "urllist.txt"), true));
+					// The parts are numbered whatever the case of the extension typed.
+					Assert.Equal("421", Save(main, Path.Combine(dir, "out", "sitemap.XML.GZ"), Path.Combine(dir, "out", "urllist.txt"), true));
 					Assert.Equal("sitemap.xml.gz", MainForm.GoogleFile);
 					Assert.Equal(new string[] { "sitemap_1.xml.gz", "sitemap_2.xml.gz" }, MainForm.GoogleFiles);
 					string index = Gunzip(Path.Combine(dir, "out", "sitemap.xml.gz"));
@@ -173,14 +247,18 @@ namespace Norsavo.RapidSitemaps.Tests
 					Assert.Contains("<loc>" + site + "p000.htm?" + query + "</loc>", Gunzip(Path.Combine(dir, "out", "sitemap_1.xml.gz")));
 					Assert.Equal(421, File.ReadAllLines(Path.Combine(dir, "out", "urllist.txt")).Length);
 
-					// The next save dialog opens in the folder last saved to, with Save enabled.
+					// The next save dialog opens in the folder last saved to, with Save enabled; Cancel,
+					// pressed while the entries are built, writes nothing.
 					Ui.On<SaveSitemapDialog>(delegate(SaveSitemapDialog dialog)
 					{
 						Assert.Equal(Path.Combine(dir, "out"), Ui.Get<SaveFileDialog>(dialog, "dlgSave").InitialDirectory);
 						Assert.True(Ui.Get<Button>(dialog, "btnSave").Enabled);
-						dialog.Close();
+						Ui.Get<TextBox>(dialog, "txtGoogleFile").Text = Path.Combine(dir, "cancelled", "sitemap.xml");
+						dialog.DialogResult = DialogResult.Cancel;
+						Ui.Click(dialog, "btnSave_Click");
 					});
 					Ui.Click(main, "mnuFileSave_Click");
+					Assert.False(Directory.Exists(Path.Combine(dir, "cancelled")));
 
 					Open(main, Path.Combine(dir, "out", "sitemap.xml.gz"), true);
 					Assert.Equal(421, MainForm.MapFiles.CountAll);
@@ -229,9 +307,23 @@ namespace Norsavo.RapidSitemaps.Tests
 					Ui.OnMessage("valid port number", DialogResult.OK);
 					Ui.OnMessage("notify Google", DialogResult.No);
 					Ui.Click(main, "mnuFileUpload_Click");
+					Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "sitemap.xml.gz")), File.ReadAllBytes(Path.Combine(root, "site", "sitemap.xml.gz")));
+					Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "urllist.txt")), File.ReadAllBytes(Path.Combine(root, "site", "urllist.txt")));
+
+					// Cancel, pressed as the first file starts, removes its part and sends no more.
+					File.WriteAllBytes(Path.Combine(dir, "sitemap.xml.gz"), new byte[20000]);
+					File.Delete(Path.Combine(root, "site", "urllist.txt"));
+					Ui.On<UploadFileDialog>(delegate(UploadFileDialog dialog)
+					{
+						Ui.Get<TextBox>(dialog, "txtPort").Text = port.ToString();
+						dialog.DialogResult = DialogResult.Cancel;
+						Ui.Click(dialog, "btnUpload_Click");
+					});
+					Ui.OnMessage("Canceled By User", DialogResult.OK);
+					Ui.Click(main, "mnuFileUpload_Click");
 				});
-				Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "sitemap.xml.gz")), File.ReadAllBytes(Path.Combine(root, "site", "sitemap.xml.gz")));
-				Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "urllist.txt")), File.ReadAllBytes(Path.Combine(root, "site", "urllist.txt")));
+				Assert.False(File.Exists(Path.Combine(root, "site", "sitemap.xml.gz")));
+				Assert.False(File.Exists(Path.Combine(root, "site", "urllist.txt")));
 			}
 			finally
 			{

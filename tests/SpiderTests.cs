@@ -151,7 +151,8 @@ namespace Norsavo.RapidSitemaps.Tests
 		public void SpiderFilesReadsThePagesOnThisComputer()
 		{
 			string dir = Ui.TempDir();
-			string home = Write(dir, "index.htm", "<a href=\"sub/page.htm\">p</a><img src=\"pic.png\">");
+			string home = Write(dir, "index.htm", "<a href=\"sub/page.htm\">p</a><a href=\"my%20page.htm\">m</a><img src=\"pic.png\">");
+			Write(dir, "my page.htm", "m");
 			string page = Write(dir, "sub/page.htm", "<meta name=\"robots\" content=\"noindex, nofollow\"><a href=\"../hidden.htm\">");
 			Write(dir, "sub/more.htm", "m");
 			Write(dir, "pic.png", "png");
@@ -168,7 +169,8 @@ namespace Norsavo.RapidSitemaps.Tests
 					Ui.Get<Button>(dialog, "btnImport").PerformClick();
 				});
 				Ui.Click(main, "mnuImportSpiderFiles_Click");
-				Assert.Equal(2, MainForm.MapFiles.CountAll);
+				Assert.Equal(3, MainForm.MapFiles.CountAll);
+				Assert.NotNull(MainForm.MapFiles[site + "my%20page.htm"]);
 				Assert.Equal(new DateTime(2005, 6, 7, 8, 9, 10), MainForm.MapFiles[site + "pic.png"].LastUpdated);
 				Assert.Equal(dir, MainForm.BaseFolder);
 			});

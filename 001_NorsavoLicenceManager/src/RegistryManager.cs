@@ -141,6 +141,7 @@ namespace Norsavo.LicenceManager
                     rk.DeleteValue(torev[i], true);
                 }
             }
+            rk.Close();
         }
 
         /// <summary>
@@ -152,6 +153,7 @@ namespace Norsavo.LicenceManager
         {
             RegistryKey rk = this.c_master.CreateSubKey(type);
             rk.DeleteValue(name, false);
+            rk.Close();
         }
 
         /// <summary>
@@ -173,6 +175,7 @@ namespace Norsavo.LicenceManager
         {
             RegistryKey rk = this.c_master.OpenSubKey(type);
             string[] values = this.GetOrderedNames(rk);
+            if (rk != null) rk.Close();
             if (values == null) return null;
             if (values.Length <= count) return values;
 

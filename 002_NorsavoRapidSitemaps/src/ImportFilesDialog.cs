@@ -406,6 +406,10 @@ namespace Norsavo.RapidSitemaps
 			try
 			{
 				btnImport.Enabled = false;
+				// Every import counts afresh; the chosen folder is the first directory.
+				c_directories = 1;
+				c_files = 0;
+				c_ignores = 0;
 				lblDirectories.Text = c_directories.ToString();
 				// Lets the label repaint before the scan blocks the UI thread.
 				Application.DoEvents();
@@ -443,8 +447,18 @@ namespace Norsavo.RapidSitemaps
 			// variables
 			ArrayList list = new ArrayList();
 
-			// get the files
-			string[] files = Directory.GetFiles(dir);
+			// get the files; a folder that cannot be read is reported like a file, and the scan
+			// goes on without it
+			string[] files;
+			try
+			{
+				files = Directory.GetFiles(dir);
+			}
+			catch(Exception ex)
+			{
+				c_message += "\r\n" + ex.Message;
+				return list;
+			}
 			foreach(string file in files)
 			{
 				try

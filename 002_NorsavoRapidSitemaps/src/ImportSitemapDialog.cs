@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Collections;
+using System.Globalization;
 using System.Windows.Forms;
 using System.IO;
 using System.Net;
@@ -455,7 +456,9 @@ namespace Norsavo.RapidSitemaps
 		{
 			try
 			{
-				Uri test = new Uri(lstUrl.Text);
+				// The empty and the default "http://" text leave Import disabled, and focus may
+				// leave the combo.
+				Uri test = (lstUrl.Text == "" || lstUrl.Text == "http://") ? null : new Uri(lstUrl.Text);
 				btnImport.Enabled = ( lstUrl.Text != "" && lstUrl.Text != "http://");
 			}
 			catch
@@ -677,7 +680,7 @@ namespace Norsavo.RapidSitemaps
 				else if(valreader.IsStartElement("priority") && valreader.Read())
 				{
 					if(c_current != null)
-						c_current.Priority = float.Parse(valreader.Value);
+						c_current.Priority = float.Parse(valreader.Value, CultureInfo.InvariantCulture);
 				}
 
 				// Application.DoEvents lets the Cancel button set DialogResult while parsing. A
@@ -815,6 +818,7 @@ namespace Norsavo.RapidSitemaps
 						// it.
 						int h = (int) g.MeasureString(c_error, lblCurrentUrl.Font, lblCurrentUrl.Width).Height;
 						lblCurrentUrl.Height = h + (h % 8);
+						g.Dispose();
 					}
 
 					CreateRadioButtons();
@@ -831,19 +835,27 @@ namespace Norsavo.RapidSitemaps
 
 		private void CreateRadioButtons()
 		{
+			// The radio buttons of an earlier import leave the panel; rdbSiteUrl is reused.
+			if(c_radios != null)
+			{
+				for(int i = 1; i < c_radios.Count; i++)
+					((RadioButton)c_radios[i]).Dispose();
+			}
+
 			if(c_mapfiles != null && c_mapfiles.Count > 0)
 			{
 				//create temporary uri to store url & base uri merge
 				MapFile map = (MapFile)c_mapfiles[0];
 				string baseuri = map.Url.Substring(0, map.Url.IndexOf(map.Uri.Authority) + map.Uri.Authority.Length);
-				string path = map.Uri.PathAndQuery;
+				// The first URL's folder, without its file name, is where the narrowing starts.
+				string path = map.Uri.AbsolutePath.Substring(0, map.Uri.AbsolutePath.LastIndexOf('/') + 1);
 
 				//loop through all the urls and create a list of common sub-directories
 				for(int i = 1; i < c_mapfiles.Count; i++)
 				{
 					map = (MapFile)c_mapfiles[i];
-					// Keeps each segment that is equal at the same index in both paths, narrowing
-					// with every URL. "/a/b/x.html" and "/a/b/y.html" give "/a/b/".
+					// Keeps the segments that are equal in both paths up to the first difference,
+					// narrowing with every URL. "/a/b/x.html" and "/a/b/y.html" give "/a/b/".
 					string[] split1 = path.Split(new char[]{'\\', '/'});
 					string[] split2 = map.Uri.PathAndQuery.Split(new char[]{'\\', '/'});
 
@@ -852,6 +864,8 @@ namespace Norsavo.RapidSitemaps
 					{
 						if(split2.Length > j && split1[j] == split2[j])
 							path += split2[j] + "/";
+						else
+							break;
 					}
 				}
 
@@ -886,6 +900,7 @@ namespace Norsavo.RapidSitemaps
 							c_radios.Add(rdb);
 						}
 					}
+					g.Dispose();
 				}
 				// The deepest candidate is preselected. btnOk stays disabled until this point, so
 				// c_radios is set whenever btnOk_Click runs.
@@ -901,7 +916,12 @@ namespace Norsavo.RapidSitemaps
 				btnOk.Enabled = true;
 			}
 			else
+			{
 				lblError.Visible = true;
+				// An earlier import's base addresses are gone, so OK waits for an import that
+				// succeeds.
+				btnOk.Enabled = false;
+			}
 
 
 		}

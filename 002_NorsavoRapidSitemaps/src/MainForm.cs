@@ -509,6 +509,7 @@ namespace Norsavo.RapidSitemaps
 			// 
 			// mnuFilesPaste
 			// 
+			this.mnuFilesPaste.Enabled = false;
 			this.mnuFilesPaste.Index = 6;
 			this.mnuFilesPaste.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
 			this.mnuFilesPaste.Text = "&Paste Attributes";
@@ -1844,6 +1845,8 @@ namespace Norsavo.RapidSitemaps
 		private void mnuFilesCopy_Click(object sender, System.EventArgs e)
 		{
 			c_clipboard = (MapFile)lstFiles.SelectedItems[0].Tag;
+			// Paste starts disabled and is enabled once a file is copied.
+			mnuFilesPaste.Enabled = true;
 		}
 		private void mnuFilesPaste_Click(object sender, System.EventArgs e)
 		{

@@ -139,12 +139,14 @@ namespace Norsavo.RapidSitemaps
 
 							// Virtual folders are filled in order. When a full folder's last entry
 							// sorts after the new map, they swap and the displaced entry moves on
-							// to the next folder, so the folders stay in sequence.
+							// to the next folder, so the folders stay in sequence. A folder that
+							// holds the address already takes the map, so it is merged, not kept
+							// twice.
 							foreach (MapFileCollection fold in c_virtualfolders)
 							{
-								if (fold.Count < MainForm.Options.VirtualFolderCount)
+								if (fold.Count < MainForm.Options.VirtualFolderCount || fold.Contains(map.Url) != null)
 								{
-									fold.Add(map);
+									fold.Add(map, uselatestdate);
 									blnFilled = true;
 									break;
 								}
@@ -173,7 +175,7 @@ namespace Norsavo.RapidSitemaps
 							}
 						}
 					}
-					else if (Count >= MainForm.Options.VirtualFolderCount)
+					else if (Count >= MainForm.Options.VirtualFolderCount && !c_isvirtualfolder)
 					{
 						// Once the limit is reached, the flag is set before the files are added
 						// back, so the existing files are redistributed into virtual folders. List
@@ -577,10 +579,14 @@ namespace Norsavo.RapidSitemaps
 			foreach (MapFile mapfil in List)
 				mapfil.UpdateUrl( mapfil.Url.Replace(oldurl, c_url) );
 
-			// Each child is renamed with its current name so its URL is rebuilt from this folder's
-			// new URL.
+			// Each child is renamed with its own address segment, kept as it is encoded, so its URL
+			// is rebuilt from this folder's new URL; its name stays.
 			foreach (MapFileCollection folder in c_folders)
-				folder.Rename(folder.DisplayName);
+			{
+				string name = folder.DisplayName;
+				folder.Rename(folder.URL.Substring(oldurl.Length));
+				folder.c_displayname = name;
+			}
 		}
 
 		public int Compare(object x, object y)

@@ -48,8 +48,10 @@ namespace Norsavo.RapidSitemaps
                             if (line.IndexOf("#") > -1)
                                 line = line.Substring(0, line.IndexOf("#")).Trim();
                             // The rule keeps its own leading slash, so "/private" is stored as
-                            // "disallow//private". Remove(0,9) later strips only the prefix.
-                            c_instructions.Add("disallow/" + line);
+                            // "disallow//private". Remove(0,9) later strips only the prefix. An
+                            // empty Disallow forbids nothing, so it is not kept.
+                            if (line != "")
+                                c_instructions.Add("disallow/" + line);
                         }
                         else if (!skipagent && line.ToLower().StartsWith("allow:"))
                         {
@@ -69,8 +71,9 @@ namespace Norsavo.RapidSitemaps
                     str.Close();
             }
             // SpiderPath returns on the first rule that matches, so this ordering decides which
-            // rule wins: rules with fewer slash-separated segments come first.
+            // rule wins: the most specific rule, with more slash-separated segments, comes first.
             c_instructions.Sort(this);
+            c_instructions.Reverse();
         }
 
         public bool SpiderPath(string path)

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Text;
 using System.IO;
@@ -473,6 +474,8 @@ namespace Norsavo.RapidSitemaps
 		{
 			lblInstruction.Text = "Preparing";
 			this.Cursor = Cursors.WaitCursor;
+			// The loop below pumps messages, so Save is disabled until it is done.
+			btnSave.Enabled = false;
 			grpGoogle.Enabled = false;
 			grpYahoo.Enabled = false;
 			grpSaveFile.Enabled = true;
@@ -529,7 +532,7 @@ namespace Norsavo.RapidSitemaps
 							if (mf.Priority != 0.5f)
 							{
 								UrlString += @"
-		<priority>" + mf.Priority.ToString("f1") + @"</priority>";
+		<priority>" + mf.Priority.ToString("f1", CultureInfo.InvariantCulture) + @"</priority>";
 							}
 							// DateTime.MinValue means there is no date, so no lastmod is written.
 							// zzz writes the offset, such as "+01:00".
@@ -578,6 +581,9 @@ namespace Norsavo.RapidSitemaps
 						lblFilesAdded.Text = filecount.ToString();
 						// Pumps messages so the labels and progress bar repaint during the loop.
 						Application.DoEvents();
+						// Cancel, clicked meanwhile, stops the save before any file is written.
+						if (this.DialogResult == DialogResult.Cancel)
+							return;
 					}
 					catch (Exception ex1)
 					{
@@ -601,6 +607,7 @@ namespace Norsavo.RapidSitemaps
 				lblInstruction.Text = "Failed";
 				lblInstruction.ForeColor = Color.Red;
 				this.Cursor = Cursors.Default;
+				btnSave.Enabled = true;
 				grpGoogle.Enabled = true;
 				grpYahoo.Enabled = true;
 				grpSaveFile.Enabled = false;
@@ -635,7 +642,7 @@ namespace Norsavo.RapidSitemaps
 						// manage suffixing of extension
 						if (chkCompressGoogle.Checked && ext.ToLower() == ".gz")
 						{
-							if (googlefile.EndsWith(".xml.gz"))
+							if (googlefile.ToLower().EndsWith(".xml.gz"))
 								googlefile = googlefile.Substring(0, googlefile.Length - 3);
 							else
 								googlefile = googlefile.Substring(0, googlefile.Length - 3) + ".xml";
@@ -645,6 +652,11 @@ namespace Norsavo.RapidSitemaps
 							googlefile += ".xml";
 						}
 					}
+
+					// Parts are numbered before ".xml", so a split sitemap's extension is written in
+					// lower case.
+					if (googlefiles.Count > 1)
+						googlefile = googlefile.Substring(0, googlefile.Length - 4) + ".xml";
 
 					for (int i=0; i<googlefiles.Count; i++)
 					{
@@ -720,7 +732,7 @@ namespace Norsavo.RapidSitemaps
 						// manage suffixing of extension
 						if (chkCompressYahoo.Checked && ext.ToLower() == ".gz")
 						{
-							if (yahoofile.EndsWith(".txt.gz"))
+							if (yahoofile.ToLower().EndsWith(".txt.gz"))
 								yahoofile = yahoofile.Substring(0, yahoofile.Length - 3);
 							else
 								yahoofile = yahoofile.Substring(0, yahoofile.Length - 3) + ".txt";
@@ -748,6 +760,7 @@ namespace Norsavo.RapidSitemaps
 			// REPORT 
 			lblInstruction.Text = "Finished";
 			this.Cursor = Cursors.Default;
+			btnSave.Enabled = true;
 			grpGoogle.Enabled = true;
 			grpYahoo.Enabled = true;
 			grpSaveFile.Enabled = false;

@@ -346,8 +346,12 @@ namespace Norsavo.RapidSitemaps
 					Application.DoEvents();
 
 					// Counted after queueing. Each worker decrements this in its finally block,
-					// even when it fails, so the wait loops always end.
-					++c_currentthreads;
+					// even when it fails, so the wait loops always end. Both change it under the
+					// lock, so no update is lost.
+					lock(this)
+					{
+						++c_currentthreads;
+					}
 					++start;
 
 					// wait for a free thread, or for more files to be found
@@ -433,18 +437,23 @@ namespace Norsavo.RapidSitemaps
 					}
 					catch(Exception ex)
 					{
-						++c_errors;
-						// Keeps at most 20 error lines, then appends a single "more errors" marker
-						// once.
-						if (c_errors <= 20)
+						// Workers fail at the same time, so the count and message change under
+						// the lock.
+						lock(this)
 						{
-							this.c_message = this.c_message + "\r\n" + 
-								currentmap.Url.Substring(this.c_basesite.Length, currentmap.Url.Length - this.c_basesite.Length) +
-								" : " + ex.Message;
-						}
-						else if (!c_message.EndsWith("more errors"))
-						{
-							c_message = c_message + "\r\nmore errors";
+							++c_errors;
+							// Keeps at most 20 error lines, then appends a single "more errors"
+							// marker once.
+							if (c_errors <= 20)
+							{
+								this.c_message = this.c_message + "\r\n" + 
+									currentmap.Url.Substring(this.c_basesite.Length, currentmap.Url.Length - this.c_basesite.Length) +
+									" : " + ex.Message;
+							}
+							else if (!c_message.EndsWith("more errors"))
+							{
+								c_message = c_message + "\r\nmore errors";
+							}
 						}
 						ok = false;
 					}
@@ -504,7 +513,7 @@ namespace Norsavo.RapidSitemaps
 						{
 							MapFile new_map = new MapFile(new_uri.AbsoluteUri);
 							new_map.FilePath = Path.GetDirectoryName(txtLocalFolder.Text) + "\\" +
-								baseuri.MakeRelative(new_map.Uri).Replace("/", "\\");
+								Uri.UnescapeDataString(baseuri.MakeRelative(new_map.Uri)).Replace("/", "\\");
 
 							// Workers add links at the same time, so the duplicate check and the
 							// add must run under one lock.
@@ -516,17 +525,20 @@ namespace Norsavo.RapidSitemaps
 					}
 					catch(Exception ex)
 					{
-						++c_linkerrors;
-						if (c_linkerrors <= 20)
+						lock(this)
 						{
-							this.c_linkmessage = this.c_linkmessage + "\r\n\"" + 
-								link + "\" in " + 
-								currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) +
-								" : " + ex.Message;
-						}
-						else if (!c_linkmessage.EndsWith("more errors"))
-						{
-							c_linkmessage = c_linkmessage + "\r\nmore errors";
+							++c_linkerrors;
+							if (c_linkerrors <= 20)
+							{
+								this.c_linkmessage = this.c_linkmessage + "\r\n\"" + 
+									link + "\" in " + 
+									currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) +
+									" : " + ex.Message;
+							}
+							else if (!c_linkmessage.EndsWith("more errors"))
+							{
+								c_linkmessage = c_linkmessage + "\r\nmore errors";
+							}
 						}
 					}
 				}
@@ -550,7 +562,7 @@ namespace Norsavo.RapidSitemaps
 							{
 								MapFile new_map = new MapFile(new_uri.AbsoluteUri);
 								new_map.FilePath = Path.GetDirectoryName(txtLocalFolder.Text) + "\\" +
-									baseuri.MakeRelative(new_map.Uri).Replace("/", "\\");
+									Uri.UnescapeDataString(baseuri.MakeRelative(new_map.Uri)).Replace("/", "\\");
 
 								lock(this)
 								{
@@ -560,17 +572,20 @@ namespace Norsavo.RapidSitemaps
 						}
 						catch(Exception ex)
 						{
-							++c_linkerrors;
-							if (c_linkerrors <= 20)
+							lock(this)
 							{
-								this.c_linkmessage = this.c_linkmessage + "\r\n\"" + 
-									link + "\" in " + 
-									currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) +
-									" : " + ex.Message;
-							}
-							else if (!c_linkmessage.EndsWith("more errors"))
-							{
-								c_linkmessage = c_linkmessage + "\r\nmore errors";
+								++c_linkerrors;
+								if (c_linkerrors <= 20)
+								{
+									this.c_linkmessage = this.c_linkmessage + "\r\n\"" + 
+										link + "\" in " + 
+										currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) +
+										" : " + ex.Message;
+								}
+								else if (!c_linkmessage.EndsWith("more errors"))
+								{
+									c_linkmessage = c_linkmessage + "\r\nmore errors";
+								}
 							}
 						}
 					}

@@ -333,7 +333,11 @@ namespace Norsavo.RapidSitemaps
 					lblFound.Text = c_mapfiles.Count.ToString() ;
 					lblErrors.Text = c_errors.ToString() ;
 					Application.DoEvents() ;
-					c_currentthreads++ ;
+					// Workers decrement under the same lock, so no update is lost.
+					lock (this)
+					{
+						c_currentthreads++ ;
+					}
 					index++ ;
 					// Wait while every worker slot is busy, or while all found entries have been
 					// started but workers are still running and may add more links. The wait ends
@@ -418,16 +422,22 @@ namespace Norsavo.RapidSitemaps
 					}
 					catch (Exception e)
 					{
-						c_errors++ ;
-						// Only the first 20 messages are kept. After that a single "more errors"
-						// line is added, and the EndsWith check stops it from repeating.
-						if (c_errors <= 20)
+						// Workers fail at the same time, so the count and message change under
+						// the lock.
+						lock (this)
 						{
-							c_message += "\r\n" + file.Url.Substring(c_basesite.Length, file.Url.Length - c_basesite.Length) + " : " + e.Message ;
-						}
-						else if (! c_message.EndsWith("more errors"))
-						{
-							c_message += "\r\n" + "more errors" ;
+							c_errors++ ;
+							// Only the first 20 messages are kept. After that a single "more
+							// errors" line is added, and the EndsWith check stops it from
+							// repeating.
+							if (c_errors <= 20)
+							{
+								c_message += "\r\n" + file.Url.Substring(c_basesite.Length, file.Url.Length - c_basesite.Length) + " : " + e.Message ;
+							}
+							else if (! c_message.EndsWith("more errors"))
+							{
+								c_message += "\r\n" + "more errors" ;
+							}
 						}
 						uploadfile = false ;
 					}
@@ -516,14 +526,17 @@ namespace Norsavo.RapidSitemaps
 					}
 					catch (Exception linke)
 					{
-						c_linkerrors++ ;
-						if (c_linkerrors <= 20)
+						lock (this)
 						{
-							c_linkmessage += "\r\n\"" + raw + "\" in " + currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + linke.Message ;
-						}
-						else if (! c_linkmessage.EndsWith("more errors"))
-						{
-							c_linkmessage += "\r\n" + "more errors" ;
+							c_linkerrors++ ;
+							if (c_linkerrors <= 20)
+							{
+								c_linkmessage += "\r\n\"" + raw + "\" in " + currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + linke.Message ;
+							}
+							else if (! c_linkmessage.EndsWith("more errors"))
+							{
+								c_linkmessage += "\r\n" + "more errors" ;
+							}
 						}
 					}
 				}
@@ -577,14 +590,17 @@ namespace Norsavo.RapidSitemaps
 						}
 						catch (Exception linke)
 						{
-							c_linkerrors++ ;
-							if (c_linkerrors <= 20)
+							lock (this)
 							{
-								c_linkmessage += "\r\n\"" + raw + "\" in " + currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + linke.Message ;
-							}
-							else if (! c_linkmessage.EndsWith("more errors"))
-							{
-								c_linkmessage += "\r\n" + "more errors" ;
+								c_linkerrors++ ;
+								if (c_linkerrors <= 20)
+								{
+									c_linkmessage += "\r\n\"" + raw + "\" in " + currenturi.AbsoluteUri.Substring(baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + linke.Message ;
+								}
+								else if (! c_linkmessage.EndsWith("more errors"))
+								{
+									c_linkmessage += "\r\n" + "more errors" ;
+								}
 							}
 						}
 					}
@@ -624,6 +640,8 @@ namespace Norsavo.RapidSitemaps
 				
 					HttpWebResponse myHttpWebResponse=(HttpWebResponse)myHttpWebRequest.GetResponse();
 					file.LastUpdated = myHttpWebResponse.LastModified ;
+					// Closing frees the connection for the next request to this host.
+					myHttpWebResponse.Close() ;
 
 					return "found" ;
 				}

@@ -268,7 +268,10 @@ namespace Norsavo.RapidSitemaps {
 					lblErrors.Text = c_errors.ToString();
 					Application.DoEvents();
 				
-					c_currentthreads++;
+					// Workers decrement under the same lock, so no update is lost.
+					lock(this) {
+						c_currentthreads++;
+					}
 					i++;
 
 					// Waits while all thread slots are busy, or while every known file has been
@@ -333,13 +336,17 @@ namespace Norsavo.RapidSitemaps {
 							FetchLinks(content, c_basemapfile.Uri, mf.Uri);
 						}
 					} catch (Exception e) {
-						c_errors++;
-						// Only the first 20 errors are listed, shown relative to the base site,
-						// followed by a single "more errors" line.
-						if (c_errors <= 20)
-							c_message += "\r\n" + mf.Url.Substring(c_basesite.Length, mf.Url.Length - c_basesite.Length) + " : " + e.Message;
-						else if (!c_message.EndsWith("more errors"))
-							c_message = c_message + "\r\nmore errors";
+						// Workers fail at the same time, so the count and message change under
+						// the lock.
+						lock(this) {
+							c_errors++;
+							// Only the first 20 errors are listed, shown relative to the base
+							// site, followed by a single "more errors" line.
+							if (c_errors <= 20)
+								c_message += "\r\n" + mf.Url.Substring(c_basesite.Length, mf.Url.Length - c_basesite.Length) + " : " + e.Message;
+							else if (!c_message.EndsWith("more errors"))
+								c_message = c_message + "\r\nmore errors";
+						}
 						addfile = false;
 					}
 				} else
@@ -403,12 +410,14 @@ namespace Norsavo.RapidSitemaps {
 						}
 					} catch (Exception e) {
 						// Ignore error if it cannot convert to but report first 20 anyway
-						c_linkerrors++;
-						if (c_linkerrors <= 20)
-							c_linkmessage += "\r\n\"" + currentlink + "\" in " + currenturi.AbsoluteUri.Substring(
-								baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + e.Message;
-						else if (!c_linkmessage.EndsWith("more errors"))
-							c_linkmessage += "\r\nmore errors";
+						lock(this) {
+							c_linkerrors++;
+							if (c_linkerrors <= 20)
+								c_linkmessage += "\r\n\"" + currentlink + "\" in " + currenturi.AbsoluteUri.Substring(
+									baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + e.Message;
+							else if (!c_linkmessage.EndsWith("more errors"))
+								c_linkmessage += "\r\nmore errors";
+						}
 
 					}
 				}
@@ -447,12 +456,14 @@ namespace Norsavo.RapidSitemaps {
 							}
 						} catch (Exception e) {
 							// Ignore error if it cannot convert to but report first 20 anyway
-							c_linkerrors++;
-							if (c_linkerrors <= 20)
-								c_linkmessage += "\r\n\"" + currentlink + "\" in " + currenturi.AbsoluteUri.Substring(
-									baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + e.Message;
-							else if (!c_linkmessage.EndsWith("more errors"))
-								c_linkmessage += "\r\nmore errors";
+							lock(this) {
+								c_linkerrors++;
+								if (c_linkerrors <= 20)
+									c_linkmessage += "\r\n\"" + currentlink + "\" in " + currenturi.AbsoluteUri.Substring(
+										baseuri.AbsoluteUri.Length, currenturi.AbsoluteUri.Length - baseuri.AbsoluteUri.Length) + " : " + e.Message;
+								else if (!c_linkmessage.EndsWith("more errors"))
+									c_linkmessage += "\r\nmore errors";
+							}
 						}
 					}
 				}
@@ -489,6 +500,8 @@ namespace Norsavo.RapidSitemaps {
 					req.Headers.Add("Pragma", "no-cache");
 					HttpWebResponse res = (HttpWebResponse) req.GetResponse();
 					file.LastUpdated = res.LastModified;
+					// Closing frees the connection for the next request to this host.
+					res.Close();
 					return "found";
 				} catch (Exception e) {
 					if (retry < 2)

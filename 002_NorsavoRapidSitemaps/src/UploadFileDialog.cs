@@ -461,7 +461,7 @@ namespace Norsavo.RapidSitemaps
 			{
 				TextBox textBox = (TextBox)sender;
 				int port = int.Parse(textBox.Text);
-				if (port<1 || port >99999)
+				if (port<1 || port >65535)
 				{
 					message = "Please enter a valid port number for this ftp connection";
 				}
@@ -494,7 +494,8 @@ namespace Norsavo.RapidSitemaps
 				// Progress is counted in 4096-byte blocks, matching TransferNotifyInterval, so
 				// each BytesTransferred event advances the bar by one step. Two 6000-byte files
 				// give 1.46 + 1.46 = 2.93, which is truncated to a Maximum of 2.
-				length +=fi.Length / 4096.0f;
+				// A file gone from the disk counts nothing here; its Put reports the error.
+				length += fi.Exists ? fi.Length / 4096.0f : 0;
 			}
 			try
 			{
@@ -510,7 +511,9 @@ namespace Norsavo.RapidSitemaps
 
 				prgProgress.Maximum = (int)length;
 
-				ftpClient = new EnterpriseDT.Net.Ftp.FTPClient(txtFtpServer.Text, int.Parse(txtPort.Text));
+				// The client takes a host name, so the "ftp://" that the server text starts with is
+				// left off.
+				ftpClient = new EnterpriseDT.Net.Ftp.FTPClient(txtFtpServer.Text.StartsWith("ftp://") ? txtFtpServer.Text.Substring(6) : txtFtpServer.Text, int.Parse(txtPort.Text));
 				ftpClient.User(txtUsername.Text ==""?"anonymous":txtUsername.Text);
 				// With no username, an anonymous login is sent with a placeholder e-mail as
 				// password, and any typed password is ignored.
@@ -538,19 +541,29 @@ namespace Norsavo.RapidSitemaps
 					{
 						MessageBox.Show(this, "There was an error uploading " + fiFile.Name + ".\r\n\r\nThe error reported was:\r\n" + ex.Message, "Error Reported", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						// btnUpload carries DialogResult.OK, so resetting to None keeps the dialog
-						// open for the user to read the error.
-						DialogResult = DialogResult.None;
+						// open for the user to read the error. A cancel keeps Cancel.
+						if (DialogResult != DialogResult.Cancel)
+							DialogResult = DialogResult.None;
 				
 						lblInstructions.ForeColor = Color.Red;
 						// A failed or cancelled Put can leave a partial remote file, so it is
-						// removed while the connection is still open.
+						// removed while the connection is still open. The client may have removed
+						// it already, so a failed delete is ignored.
 						if (ftpClient != null && ftpClient.Connected)
 						{
 							lblInstructions.Text = "Deleting File...";
 							Application.DoEvents();
-							ftpClient.Delete(fiFile.Name);
+							try
+							{
+								ftpClient.Delete(fiFile.Name);
+							}
+							catch {}
 						}
 						lblInstructions.Text = ex.Message;
+						// A cancel ends the upload: the files left are not sent, and the dialog
+						// closes.
+						if (DialogResult == DialogResult.Cancel)
+							return;
 					}
 				}
 				lblInstructions.Text = "Finished";
@@ -573,10 +586,15 @@ namespace Norsavo.RapidSitemaps
 			}
 			finally
 			{
-				// close the connection
+				// close the connection; a dropped connection makes it throw, and the dialog is reset
+				// all the same
 				if (ftpClient != null)
 				{
-					ftpClient.Quit();
+					try
+					{
+						ftpClient.Quit();
+					}
+					catch {}
 				}
 				this.Cursor = Cursors.Default;
 				prgProgress.Value = 0;

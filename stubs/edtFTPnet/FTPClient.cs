@@ -31,11 +31,7 @@ namespace EnterpriseDT.Net.Ftp
 
 		public FTPClient(string remoteHost, int controlPort)
 		{
-			// The host may arrive as an address, such as "ftp://host".
-			string host = remoteHost;
-			if (host.IndexOf("://") > -1)
-				host = host.Substring(host.IndexOf("://") + 3);
-			c_client = new FtpClient(host.TrimEnd('/'), controlPort);
+			c_client = new FtpClient(remoteHost, controlPort);
 		}
 
 		public bool DeleteOnFailure
