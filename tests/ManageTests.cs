@@ -181,8 +181,10 @@ namespace Norsavo.RapidSitemaps.Tests
 				Assert.Null(MainForm.MapFiles[site + "New_File.htm"]);
 				Assert.NotNull(MainForm.MapFiles[site + "renamed.htm"]);
 
+				// Ctrl+C with no file selected, and Ctrl+V before anything is copied, do nothing.
+				Select(main, null);
+				Assert.False((bool)Ui.Call(list.ContextMenu, "ProcessCmdKey", new Message(), Keys.Control | Keys.C));
 				ListViewItem a = Select(main, site + "a.htm");
-				// Ctrl+V before anything is copied does nothing.
 				Assert.False((bool)Ui.Call(list.ContextMenu, "ProcessCmdKey", new Message(), Keys.Control | Keys.V));
 				Details("0.2", ChangeFrequency.monthly);
 				Ui.Click(main, "mnuManageEditFile_Click");

@@ -1249,6 +1249,8 @@ namespace Norsavo.RapidSitemaps
 			mnuManageDeleteFile.Enabled = lstFiles.SelectedItems.Count > 0;
 			tbbEditFile.Enabled = lstFiles.SelectedItems.Count > 0;
 			tbbDeleteFile.Enabled = lstFiles.SelectedItems.Count > 0;
+			// Copy's shortcut works without the context menu, so it follows the selection here.
+			mnuFilesCopy.Enabled = lstFiles.SelectedItems.Count == 1;
 			if (lstFiles.SelectedItems.Count == 0)
 			{
 				sbpStatus.Text = "Ready";
