@@ -509,7 +509,6 @@ namespace Norsavo.RapidSitemaps
 			// 
 			// mnuFilesPaste
 			// 
-			this.mnuFilesPaste.Enabled = false;
 			this.mnuFilesPaste.Index = 6;
 			this.mnuFilesPaste.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
 			this.mnuFilesPaste.Text = "&Paste Attributes";
@@ -1249,8 +1248,9 @@ namespace Norsavo.RapidSitemaps
 			mnuManageDeleteFile.Enabled = lstFiles.SelectedItems.Count > 0;
 			tbbEditFile.Enabled = lstFiles.SelectedItems.Count > 0;
 			tbbDeleteFile.Enabled = lstFiles.SelectedItems.Count > 0;
-			// Copy's shortcut works without the context menu, so it follows the selection here.
-			mnuFilesCopy.Enabled = lstFiles.SelectedItems.Count == 1;
+			// Copy and Paste keep their shortcuts without the context menu, so they follow the
+			// selection here too.
+			mnuFiles_Popup(null, null);
 			if (lstFiles.SelectedItems.Count == 0)
 			{
 				sbpStatus.Text = "Ready";
@@ -1847,8 +1847,6 @@ namespace Norsavo.RapidSitemaps
 		private void mnuFilesCopy_Click(object sender, System.EventArgs e)
 		{
 			c_clipboard = (MapFile)lstFiles.SelectedItems[0].Tag;
-			// Paste starts disabled and is enabled once a file is copied.
-			mnuFilesPaste.Enabled = true;
 		}
 		private void mnuFilesPaste_Click(object sender, System.EventArgs e)
 		{

@@ -474,7 +474,7 @@ namespace Norsavo.RapidSitemaps
 		{
 			lblInstruction.Text = "Preparing";
 			this.Cursor = Cursors.WaitCursor;
-			// The loop below pumps messages, so Save is disabled until it is done.
+			// The loop below pumps messages, so Save is disabled; a failed build enables it again.
 			btnSave.Enabled = false;
 			grpGoogle.Enabled = false;
 			grpYahoo.Enabled = false;
@@ -760,7 +760,6 @@ namespace Norsavo.RapidSitemaps
 			// REPORT 
 			lblInstruction.Text = "Finished";
 			this.Cursor = Cursors.Default;
-			btnSave.Enabled = true;
 			grpGoogle.Enabled = true;
 			grpYahoo.Enabled = true;
 			grpSaveFile.Enabled = false;
