@@ -472,7 +472,7 @@ namespace Norsavo.RapidSitemaps
 					lblIgnored.Text = c_ignores.ToString();
 					Application.DoEvents();
 
-					string ex;
+					string ext;
 					string url;
 
 					MapFile mapfile;
@@ -481,17 +481,17 @@ namespace Norsavo.RapidSitemaps
 					{
 						if ((chkIncludeHidden.Checked || (File.GetAttributes(file) & FileAttributes.Hidden) != FileAttributes.Hidden) && (chkIncludeSystem.Checked || (File.GetAttributes(file) & FileAttributes.System) != FileAttributes.System))
 						{
-							ex = Path.GetExtension(file);
+							ext = Path.GetExtension(file);
 
 							// Static web content is always included; every other category depends
 							// on its checkbox.
-							if (MainForm.Options.IsStaticWebContent(ex) || 
-								(chkDynamic.Checked && MainForm.Options.IsDynamicWebContent(ex)) || 
-								(chkXml.Checked && MainForm.Options.IsXml(ex)) || 
-								(chkImages.Checked && MainForm.Options.IsImage(ex)) ||
-								(chkAV.Checked && MainForm.Options.IsAudioVideo(ex)) ||
-								(chkCompressed.Checked && MainForm.Options.IsCompressedFile(ex)) ||
-								(chkOther.Checked && MainForm.Options.IsOtherFile(ex)))
+							if (MainForm.Options.IsStaticWebContent(ext) || 
+								(chkDynamic.Checked && MainForm.Options.IsDynamicWebContent(ext)) || 
+								(chkXml.Checked && MainForm.Options.IsXml(ext)) || 
+								(chkImages.Checked && MainForm.Options.IsImage(ext)) ||
+								(chkAV.Checked && MainForm.Options.IsAudioVideo(ext)) ||
+								(chkCompressed.Checked && MainForm.Options.IsCompressedFile(ext)) ||
+								(chkOther.Checked && MainForm.Options.IsOtherFile(ext)))
 							{
 								c_files ++;
 

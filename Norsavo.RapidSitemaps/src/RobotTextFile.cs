@@ -78,25 +78,25 @@ namespace Norsavo.RapidSitemaps
 
         public bool SpiderPath(string path)
         {
-            System.Uri x;
-            bool isYes;
+            System.Uri ruleuri;
+            bool allowed;
             foreach(string instruction in c_instructions)
             {
-                isYes = false;
+                allowed = false;
                 if (instruction.StartsWith("allow/"))
                 {
-                    isYes = true;
+                    allowed = true;
                     // Rules resolve against the base address, so a path is matched only when it
                     // starts with the full absolute address.
-                    x = new System.Uri(c_baseuri, instruction.Remove(0,6));
+                    ruleuri = new System.Uri(c_baseuri, instruction.Remove(0,6));
                 }
                 else
                 {
-                    isYes = false;
-                    x = new System.Uri(c_baseuri, instruction.Remove(0,9));
+                    allowed = false;
+                    ruleuri = new System.Uri(c_baseuri, instruction.Remove(0,9));
                 }
-                if (path.StartsWith(x.AbsoluteUri))
-                    return isYes;
+                if (path.StartsWith(ruleuri.AbsoluteUri))
+                    return allowed;
             }
             // A path that matches no rule may be crawled.
             return true;

@@ -396,7 +396,7 @@ namespace Norsavo.RapidSitemaps
 			try
 			{
 				MapFile file = (MapFile)c_mapfiles[(int)index] ;
-				bool uploadfile = true ;
+				bool addfile = true ;
 						
 				if (c_bots.SpiderPath(file.Url))
 				{
@@ -408,7 +408,7 @@ namespace Norsavo.RapidSitemaps
 						// links.
 						if (content == null || content == "")
 						{
-							uploadfile = false ;
+							addfile = false ;
 						}
 						else
 						{
@@ -439,19 +439,19 @@ namespace Norsavo.RapidSitemaps
 								c_message += "\r\n" + "more errors" ;
 							}
 						}
-						uploadfile = false ;
+						addfile = false ;
 					}
 				}
 				else
 				{
-					uploadfile = false ;
+					addfile = false ;
 				}
 
 				// Only files that robots rules allow and that returned content are added. Workers
 				// add concurrently, hence the lock.
 				lock (this)
 				{
-					if (uploadfile)
+					if (addfile)
 						MainForm.MapFiles.Add(file) ;
 				}
 			}
@@ -702,10 +702,10 @@ namespace Norsavo.RapidSitemaps
 			}
 
 			// check for noindex tag
-			Regex isok = new Regex(@"<meta([^>]*?)(( name=[""']?robots[""']?)|( content=[""'](?<cont>[^""']*)[""']))([^>]*?)(( name=[""']?robots[""']?)|( content=[""'](?<cont>[^""']*)[""']))([^>]*)>", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline | RegexOptions.Compiled) ;
+			Regex robotsregex = new Regex(@"<meta([^>]*?)(( name=[""']?robots[""']?)|( content=[""'](?<cont>[^""']*)[""']))([^>]*?)(( name=[""']?robots[""']?)|( content=[""'](?<cont>[^""']*)[""']))([^>]*)>", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline | RegexOptions.Compiled) ;
 			// The meta robots tag may list name and content in either order. "cont" holds the
 			// content value, which goes back to the caller for the nofollow check.
-			Match m = isok.Match(content) ;
+			Match m = robotsregex.Match(content) ;
 			if (m.Success)
 			{
 				robots = m.Groups["cont"].Value ;
