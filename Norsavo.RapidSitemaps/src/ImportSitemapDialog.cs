@@ -563,12 +563,10 @@ namespace Norsavo.RapidSitemaps
 			if(path.EndsWith(".gz"))
 			{
 				GZipInputStream gzstream = new GZipInputStream(stream);
-				StreamReader reader = new StreamReader(gzstream);
-				return reader;
+				return new StreamReader(gzstream);
 			}
 
-			StreamReader txtreader = new StreamReader(stream);				
-			return txtreader;
+			return new StreamReader(stream);
 		}
 
 		private void ParseXml(string url)
@@ -893,7 +891,7 @@ namespace Norsavo.RapidSitemaps
 							rdb.Left = 8;
 							rdb.Top = oldrdb.Bottom+1;
 							rdb.Width = 348;
-							int h = (int) g.MeasureString(rdb.Text, rdb.Font, 348).Height;
+							int h = (int) g.MeasureString(rdb.Text, rdb.Font, rdb.Width).Height;
 							rdb.Height = h + (h % 8);
 							pnlSiteUrls.Controls.Add(rdb);
 

@@ -457,8 +457,6 @@ namespace Norsavo.RapidSitemaps
 		{
 			get
 			{
-				MapFile result = null;
-
 				foreach (MapFile map in List)
 				{
 					// This lookup ignores case, unlike Contains(string).
@@ -472,7 +470,7 @@ namespace Norsavo.RapidSitemaps
 					if (res != null)
 						return res;
 				}
-				return result;
+				return null;
 			}
 		}
 

@@ -326,7 +326,6 @@ namespace Norsavo.RapidSitemaps
 				c_message = "";
 				c_linkmessage = "";
 				c_localsitepath = this.txtLocalFolder.Text + (this.txtLocalFolder.Text.EndsWith("/")?"":"/");
-				txtLocalFolder.Text.EndsWith("/");
 				c_spidered = 0;
 
 				// Dispatch loop on the UI thread: each pass queues the next unstarted index. It
@@ -472,9 +471,8 @@ namespace Norsavo.RapidSitemaps
 					}
 				}
 			}
-			catch(Exception ex)
+			catch
 			{
-				string message = ex.Message;
 			}
 			finally
 			{

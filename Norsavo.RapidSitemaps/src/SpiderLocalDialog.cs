@@ -455,9 +455,8 @@ namespace Norsavo.RapidSitemaps
 						MainForm.MapFiles.Add(file) ;
 				}
 			}
-			catch (Exception e)
+			catch
 			{
-				string s = e.Message ;
 			}
 			finally
 			{

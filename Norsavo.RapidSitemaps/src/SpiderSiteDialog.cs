@@ -357,9 +357,8 @@ namespace Norsavo.RapidSitemaps {
 					if (addfile)
 						MainForm.MapFiles.Add(mf);
 				}
-			} catch (Exception e) {
+			} catch {
 				// Likely not to catch anything, but you never know what will happen
-				string message = e.Message;
 			} finally {
 				// Always runs, so the UI wait loops end even when a worker throws.
 				lock(this) {
